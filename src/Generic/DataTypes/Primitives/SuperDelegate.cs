@@ -5,6 +5,7 @@ using System.IO;
 using System.Reflection;
 using System.Runtime.Remoting;
 using System.Runtime.Serialization;
+using Ixmebex.Generic.Event;
 
 namespace Ixmebex.Generic.DataTypes.Primitives
 {
