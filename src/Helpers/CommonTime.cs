@@ -306,7 +306,7 @@ namespace Ixmebex.Helpers
             return m_DateTime.ToLongTimeString();
         }
 
-        public string ToString()
+        public override string ToString()
         {
             // Formats with the en-GB culture regardless of the current thread culture.
             return m_DateTime.ToString(CultureInfo.GetCultureInfo("en-GB"));
@@ -338,10 +338,9 @@ namespace Ixmebex.Helpers
         public static bool TryParse(string s, out CommonTime result)
         {
             DateTime dt;
-            // Unlike Parse, no style is given, so zoneless strings parse as Unspecified and their
-            // ticks are kept as UTC unchanged, while strings with a zone come back as local time
-            // whose ticks are then taken as UTC.
-            bool bSuccess = DateTime.TryParse(s, CultureInfo.GetCultureInfo("en-GB"), DateTimeStyles.None, out dt);
+            // Strings with a zone are adjusted to their UTC instant, while zoneless strings parse as
+            // Unspecified and their ticks are kept as UTC unchanged.
+            bool bSuccess = DateTime.TryParse(s, CultureInfo.GetCultureInfo("en-GB"), DateTimeStyles.AdjustToUniversal, out dt);
             if (bSuccess)
             {
                 result = new CommonTime(dt.Ticks);

@@ -420,7 +420,7 @@ namespace Ixmebex.Helpers
 
         #region Methods
 
-        public string ToString()
+        public override string ToString()
         {
             // Seconds to six decimals, then the originator: 125,000,000 ticks from originator 7
             // prints "12.500000/7". This is the form TryParse reads, and both use the current

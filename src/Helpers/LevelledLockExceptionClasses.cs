@@ -37,7 +37,7 @@ namespace Ixmebex.Helpers
         {
             LevelledLockInfo lhs = obj as LevelledLockInfo;
 
-            if (obj == null)
+            if (lhs == null)
             {
                 return false;
             }
@@ -163,7 +163,7 @@ namespace Ixmebex.Helpers
         {
             LevelledLockProblemInfo lhs = obj as LevelledLockProblemInfo;
 
-            if (obj == null)
+            if (lhs == null)
             {
                 return false;
             }

@@ -168,8 +168,9 @@ namespace Ixmebex.Generic.DataTypes.Primitives
         }
 
         /// <summary>
-        /// Returns a snapshot of the distinct delegates, each listed once whatever its count.
-        /// Callers can then invoke them outside the lock while other threads subscribe or
+        /// Returns a snapshot of the distinct delegates, each listed once whatever its count, leaving
+        /// out any whose count has fallen to 0 (a clone's Unsubscribe lowers the shared count
+        /// without removing this table's entry). Callers can then invoke them outside the lock while other threads subscribe or
         /// unsubscribe.
         /// </summary>
         internal List<BaseSuperDelegate> FireList()
@@ -180,7 +181,8 @@ namespace Ixmebex.Generic.DataTypes.Primitives
                 foreach (KeyValuePair<BaseSuperDelegate, DelegateInfo> kp in m_eventFire)
                 {
                     BaseSuperDelegate read = kp.Key;
-                    lstFireDelegatesList.Add(read);
+                    if (kp.Value.RefCount > 0)
+                        lstFireDelegatesList.Add(read);
                 }
             }
             return lstFireDelegatesList;

@@ -441,10 +441,10 @@ namespace Ixmebex.Generic.DataTypes.Primitives
                 string stackTrace = "";
                 try
                 {
-                    // Always invoked with a null sender, whether or not the delivery comes from a
-                    // transaction.
+                    // Invoked with the sender given to Fire; a transaction's collapsed delivery
+                    // carries a null sender.
                     if (d != null)
-                        d.Invoke(null, fireInfo.Eventargs);
+                        d.Invoke(fireInfo.Sender, fireInfo.Eventargs);
                 }
                 catch (SerializationException se)
                 {
