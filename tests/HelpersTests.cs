@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -262,6 +263,23 @@ namespace Ixmebex.Tests
             Assert.Equal("/appType:Unknown", parser.FormatAllArgsAsCmdLine());
             Assert.Contains("[/appType:<applicationName>", parser.GetHelpString());
         }
+
+        [Fact]
+        public void AppTypeArgument_GivesThatStartupType()
+        {
+            ProcessStartInfo start = new ProcessStartInfo("mono", "Example.exe /appType:Survey");
+            start.UseShellExecute = false;
+            start.RedirectStandardOutput = true;
+            start.WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory;
+
+            using (Process example = Process.Start(start))
+            {
+                string sOutput = example.StandardOutput.ReadToEnd();
+                example.WaitForExit();
+
+                Assert.Contains("\nSurvey: job saved at ", sOutput);
+            }
+        }
     }
 
     public class WindowsEventTests
@@ -277,7 +295,7 @@ namespace Ixmebex.Tests
             WindowsEvent.Log("warning " + sId, 3);
             WindowsEvent.Log(stamp, "stamped " + sId);
 
-            Assert.Equal(System.Diagnostics.EventLogEntryType.Error, LoggedEntries.Containing("error " + sId).Single().EntryType);
+            Assert.Equal(EventLogEntryType.Error, LoggedEntries.Containing("error " + sId).Single().EntryType);
             Assert.Contains("cause " + sId, LoggedEntries.Containing("context " + sId).Single().Message);
             Assert.Equal(3L, LoggedEntries.Containing("warning " + sId).Single().InstanceId);
             Assert.StartsWith(stamp.ToString("o"), LoggedEntries.Containing("stamped " + sId).Single().Message);
