@@ -168,10 +168,10 @@ namespace Ixmebex.Generic.DataTypes.Primitives
         }
 
         /// <summary>
-        /// Returns a snapshot of the distinct delegates, each listed once whatever its count, leaving
-        /// out any whose count has fallen to 0 (a clone's Unsubscribe lowers the shared count
-        /// without removing this table's entry). Callers can then invoke them outside the lock while other threads subscribe or
-        /// unsubscribe.
+        /// Returns a snapshot of the distinct delegates, each listed once whatever its count, and
+        /// none whose count has fallen to 0 (a clone's Unsubscribe lowers the shared count without
+        /// removing this table's entry). Callers can then invoke them outside the lock while other
+        /// threads subscribe or unsubscribe.
         /// </summary>
         internal List<BaseSuperDelegate> FireList()
         {
