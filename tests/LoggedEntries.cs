@@ -17,6 +17,12 @@ namespace Ixmebex.Tests
     {
         public static List<EventLogEntry> Containing(string sText)
         {
+            // The log is made by its first entry; before that there is nothing to read.
+            if (!EventLog.Exists("Application"))
+            {
+                return new List<EventLogEntry>();
+            }
+
             using (EventLog log = new EventLog("Application"))
             {
                 return log.Entries.Cast<EventLogEntry>()
