@@ -69,6 +69,7 @@ namespace Ixmebex.Tests
             Assert.True(pair.Equals(new NameIDPair("Survey", 7)));
             Assert.True(pair != new NameIDPair("Survey", 8));
             Assert.Equal(new NameIDPair("Survey", 7).GetHashCode(), pair.GetHashCode());
+            Assert.Contains(new NameIDPair(null, 7), new HashSet<NameIDPair> { new NameIDPair(null, 7) });
             Assert.False(pair == nobody);
             Assert.True(nobody == null);
             Assert.Equal("Survey", pair.ToString());

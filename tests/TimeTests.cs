@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using Ixmebex.Helpers;
 using Xunit;
@@ -38,6 +39,8 @@ namespace Ixmebex.Tests
 
             Assert.Equal(s_Saved, parsed);
             Assert.Equal(s_Saved, CommonTime.Parse(sText));
+            Assert.True(CommonTime.TryParseExact(sText, "yyyy-MM-ddTHH:mm:ssK", CultureInfo.InvariantCulture, DateTimeStyles.None, out parsed));
+            Assert.Equal(s_Saved, parsed);
         }
 
         [Fact]

@@ -359,8 +359,9 @@ namespace Ixmebex.Helpers
             bool bSuccess = DateTime.TryParseExact(s, format, provider, style, out dt);
             if (bSuccess)
             {
-                // The parsed ticks are used as UTC regardless of the Kind the style produces.
-                result = new CommonTime(dt.Ticks);
+                // A local result (zoned text, or a local style) is moved to its UTC instant; an
+                // unspecified one keeps its ticks as UTC, as TryParse does.
+                result = new CommonTime(dt.Kind == DateTimeKind.Local ? dt.ToUniversalTime().Ticks : dt.Ticks);
             }
             else
             {

@@ -24,11 +24,11 @@ namespace Ixmebex.Helpers
         /// <summary>
         /// Name and ID are public mutable fields that feed the hash, so don't change them while the
         /// object is a key in a dictionary or set. The constructor replaces the "" default with
-        /// whatever name it gets, including null.
+        /// whatever name it gets, including null, which hashes as 0.
         /// </summary>
         public override int GetHashCode()
         {
-            return this.Name.GetHashCode() ^ this.ID.GetHashCode();
+            return (this.Name == null ? 0 : this.Name.GetHashCode()) ^ this.ID.GetHashCode();
         }
 
         public override bool Equals(object obj)

@@ -199,10 +199,8 @@ namespace Ixmebex.UsageCounters
 						{
 							if (sLine.Length != 0)
 							{
-								// Lines are joined without a separator, so a line's last token
-								// merges with the next line's first unless one ends or starts with
-								// whitespace.
-								separatedCommandLineStrings += sLine;
+								// A space keeps a line's last token apart from the next line's first.
+								separatedCommandLineStrings += sLine + " ";
 							}
 						}
 					}
