@@ -153,6 +153,7 @@ namespace Ixmebex.Tests
             timer.Start();
             Assert.True(ticks.Wait(5000));
             timer.Stop();
+            Thread.Sleep(250);      // lets the last tick finish writing its entry before the log is read
 
             Assert.NotEmpty(LoggedEntries.Containing(sMessage));
         }
