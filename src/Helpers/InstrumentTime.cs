@@ -15,9 +15,9 @@ namespace Ixmebex.Helpers
          /// <summary>
          /// Both limits carry originator -1, so they are invalid and can be compared with any time.
          /// </summary>
-         public static readonly InstrumentTime MinValue = new InstrumentTime(-9223372036854775808, -1);
+         public static readonly InstrumentTime MinValue = new InstrumentTime(long.MinValue, -1);
 
-        public static readonly InstrumentTime MaxValue = new InstrumentTime(9223372036854775807, -1);
+        public static readonly InstrumentTime MaxValue = new InstrumentTime(long.MaxValue, -1);
 
         #endregion 
 
@@ -55,22 +55,19 @@ namespace Ixmebex.Helpers
 
         public InstrumentTime Add(TimeSpan value)
         {
-            InstrumentTime val = AddTicks(value.Ticks);
-            return val;
+            return AddTicks(value.Ticks);
         }
 
         public InstrumentTime AddMilliseconds(double value)
         {
             // 10,000 ticks per millisecond, and anything below one tick is truncated.
             // AddMilliseconds(1.5) adds 15,000 ticks; 0.00005 adds none.
-            InstrumentTime val = AddTicks((long)(value * 10000));
-            return val;
+            return AddTicks((long)(value * TimeSpan.TicksPerMillisecond));
         }
 
         public InstrumentTime AddTicks(long value)
         {
-            InstrumentTime val = new InstrumentTime(SafeAddInt64(m_nInstrumentTicks, value), m_nOriginatorUID);
-            return val;
+            return new InstrumentTime(SafeAddInt64(m_nInstrumentTicks, value), m_nOriginatorUID);
         }
 
         /// <summary>
@@ -203,11 +200,11 @@ namespace Ixmebex.Helpers
             {
                 // long.MinValue + b runs only for positive b, and long.MaxValue + b only for
                 // negative b, so neither bound overflows.
-                if (b > 0 && (a < ((long)Int64.MinValue + b)))
+                if (b > 0 && (a < (Int64.MinValue + b)))
                 {
                     result = Int64.MinValue;
                 }
-                else if (b < 0 && (a > ((long)Int64.MaxValue + b)))
+                else if (b < 0 && (a > (Int64.MaxValue + b)))
                 {
                     result = Int64.MaxValue;
                 }
@@ -235,15 +232,13 @@ namespace Ixmebex.Helpers
             }
             else
             {
-                TimeSpan val1 = new TimeSpan(SafeSubtractInt64(m_nInstrumentTicks, value.m_nInstrumentTicks));
-                return val1;
+                return new TimeSpan(SafeSubtractInt64(m_nInstrumentTicks, value.m_nInstrumentTicks));
             }
         }
 
         public InstrumentTime Subtract(TimeSpan value)
         {
-            InstrumentTime val1 = new InstrumentTime(SafeSubtractInt64(m_nInstrumentTicks, value.Ticks), m_nOriginatorUID);
-            return val1;
+            return new InstrumentTime(SafeSubtractInt64(m_nInstrumentTicks, value.Ticks), m_nOriginatorUID);
         }
 
         public static InstrumentTime operator +(InstrumentTime d, TimeSpan t)
@@ -450,7 +445,7 @@ namespace Ixmebex.Helpers
                 {
                     // Seconds to ticks at 10,000 per millisecond and 1,000 ms per second. Anything
                     // below one tick is truncated.
-                    result = new InstrumentTime((long)(tSecs * 10000 * 1000), originatorID);
+                    result = new InstrumentTime((long)(tSecs * TimeSpan.TicksPerMillisecond * 1000), originatorID);
                     bSuccess = true;
                 }
             }
