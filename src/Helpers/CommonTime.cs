@@ -45,14 +45,12 @@ namespace Ixmebex.Helpers
         {
             // The stored DateTime is passed as the default, and whatever is loaded is converted to
             // UTC by the DateTime constructor.
-            CommonTime result = new CommonTime(XMLHelper.LoadAttribute(e, sName, nDefault.DateTime));
-            return result;
+            return new CommonTime(XMLHelper.LoadAttribute(e, sName, nDefault.DateTime));
         }
 
         public static CommonTime LoadElement(XmlElement e, string sName, CommonTime nDefault)
         {
-            CommonTime result =new CommonTime(XMLHelper.LoadElement(e, sName, nDefault.DateTime, true));
-            return result;
+            return new CommonTime(XMLHelper.LoadElement(e, sName, nDefault.DateTime, true));
         }
 
         public void SaveAttribute(ref XmlDocument doc, ref XmlElement e, string sName)
@@ -131,8 +129,7 @@ namespace Ixmebex.Helpers
             get
             {
                 // Truncates to midnight UTC, not local midnight.
-                CommonTime result = new CommonTime(m_DateTime.Date.Ticks);
-                return result;
+                return new CommonTime(m_DateTime.Date.Ticks);
             }
         }
 
@@ -212,20 +209,17 @@ namespace Ixmebex.Helpers
         {
             // Rebuilding from ticks always sets the result valid, even when the source was
             // Invalid.
-            CommonTime result = new CommonTime(m_DateTime.Add(value).Ticks);
-            return result;
+            return new CommonTime(m_DateTime.Add(value).Ticks);
         }
 
         public CommonTime AddMilliseconds(double value)
         {
-            CommonTime result = new CommonTime(m_DateTime.AddMilliseconds(value).Ticks);
-            return result;
+            return new CommonTime(m_DateTime.AddMilliseconds(value).Ticks);
         }
 
         public CommonTime AddTicks(long value)
         {
-            CommonTime result = new CommonTime(m_DateTime.AddTicks(value).Ticks);
-            return result;
+            return new CommonTime(m_DateTime.AddTicks(value).Ticks);
         }
 
         public static int Compare(CommonTime t1, CommonTime t2)
@@ -297,8 +291,7 @@ namespace Ixmebex.Helpers
 
         public CommonTime Subtract(TimeSpan value)
         {
-            CommonTime result = new CommonTime(m_DateTime.Subtract(value).Ticks);
-            return result;
+            return new CommonTime(m_DateTime.Subtract(value).Ticks);
         }
 
         public string ToLongTimeString()
@@ -331,8 +324,7 @@ namespace Ixmebex.Helpers
         {
             // AssumeUniversal treats strings without zone info as UTC; the result is then
             // normalised to UTC.
-            CommonTime ct = new CommonTime(DateTime.Parse(s, CultureInfo.GetCultureInfo("en-GB"), DateTimeStyles.AssumeUniversal));
-            return ct;
+            return new CommonTime(DateTime.Parse(s, CultureInfo.GetCultureInfo("en-GB"), DateTimeStyles.AssumeUniversal));
         }
 
         public static bool TryParse(string s, out CommonTime result)
@@ -374,8 +366,7 @@ namespace Ixmebex.Helpers
         {
             // DateTime addition throws ArgumentOutOfRangeException if the result leaves the
             // DateTime range.
-            CommonTime ct = new CommonTime((d.m_DateTime + t).Ticks);
-            return ct;
+            return new CommonTime((d.m_DateTime + t).Ticks);
         }
 
         public static bool operator ==(CommonTime d1, CommonTime d2)
@@ -415,8 +406,7 @@ namespace Ixmebex.Helpers
 
         public static CommonTime operator -(CommonTime d, TimeSpan t)
         {
-            CommonTime ct = new CommonTime((d.m_DateTime - t).Ticks);
-            return ct;
+            return new CommonTime((d.m_DateTime - t).Ticks);
         }
 
         public static readonly CommonTime Invalid = new CommonTime(false); // A convenience value representing an invalid CommonTime
