@@ -285,11 +285,11 @@ namespace Ixmebex.Generic.DataTypes.Primitives
                             ei.StopWatch.Reset();
                             ei.StopWatch.Start();
 
-                            AddToTransactionIfInTranaction(this, timeInterval);
+                            AddToTransactionIfInTransaction(this, timeInterval);
                         }
 
-                        // A minimum time inteval has elapsed for one of our subscribed delegates
-                        // We'll collect up all the delagtes for this elapsed time interval and fire them all at once
+                        // A minimum time interval has elapsed for one of our subscribed delegates
+                        // We'll collect up all the delegates for this elapsed time interval and fire them all at once
                         // Create a clone of the ei without its stopwatch
                         var refClone = ei.CloneWithoutStopwatch();
                         timesUp.Add(timeInterval, refClone);
@@ -299,7 +299,7 @@ namespace Ixmebex.Generic.DataTypes.Primitives
             return timesUp;
         }
 
-        private static void AddToTransactionIfInTranaction(SuperDelegate superDelegate, long nKey)
+        private static void AddToTransactionIfInTransaction(SuperDelegate superDelegate, long nKey)
         {
             if (s_tlsbTransactionDepthCount > 0)
             {
@@ -421,8 +421,7 @@ namespace Ixmebex.Generic.DataTypes.Primitives
         /// </summary>
         private long GenerateKey(long nMinFireIntervalMilliseconds)
         {
-            long nKey = nMinFireIntervalMilliseconds;
-            return nKey;
+            return nMinFireIntervalMilliseconds;
         }
 
         /// <summary>
