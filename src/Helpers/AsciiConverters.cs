@@ -62,7 +62,7 @@ namespace Ixmebex.Helpers
 
         public static string ConvertAsciiMnemonicsToByteArray(this string stringToConvert)
         {
-            // Changed from byte[] to able able to hand subsequent UTF8 ecodings
+            // Changed from byte[] to be able to handle subsequent UTF8 encodings
             List<byte> byteList = new List<byte>();
 
             try
@@ -145,7 +145,7 @@ namespace Ixmebex.Helpers
             {
                 // Control bytes and 127 become their mnemonic; all other bytes keep the
                 // Encoding.Default character.
-                convertedByteAsAscii = string.Format("{0}", AsciiMnemonicDictionary[byteToConvert]);
+                convertedByteAsAscii = AsciiMnemonicDictionary[byteToConvert];
             }
             return convertedByteAsAscii;
         }
@@ -157,8 +157,7 @@ namespace Ixmebex.Helpers
         public static MatchCollection FindAllIndexOf(this string sItemToSearch, string sSearchPattern)
         {
             var regex = new Regex(sSearchPattern);
-            var matches = regex.Matches(sItemToSearch);
-            return matches;
+            return regex.Matches(sItemToSearch);
         }
     }
 }

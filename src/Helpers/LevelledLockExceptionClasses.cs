@@ -51,8 +51,7 @@ namespace Ixmebex.Helpers
         }
         public override string ToString()
         {
-            string s = string.Format("[level={0}, name={1}]", this.Level, this.Name);
-            return s;
+            return string.Format("[level={0}, name={1}]", this.Level, this.Name);
         }
         /// <summary>
         /// Two nulls are equal and one null is not. Otherwise the same fields as Equals are

@@ -116,16 +116,12 @@ namespace Ixmebex.UsageCounters
 			Assembly thisCurrentlyExecutingProgram = Assembly.GetCallingAssembly();
 			string progName = Path.GetFileNameWithoutExtension(thisCurrentlyExecutingProgram.Location);
 
-			string sResult = string.Format("{0}  [/appType:<applicationName>\n", progName);
-
-			return sResult;
+			return string.Format("{0}  [/appType:<applicationName>\n", progName);
 		}
 
 		public string FormatAllArgsAsCmdLine()
 		{
-			string sResult = string.Format("/appType:{0}", ApplicationStartupType);
-
-			return sResult;
+			return string.Format("/appType:{0}", ApplicationStartupType);
 		}
 
 

@@ -103,16 +103,14 @@ namespace Ixmebex.Generic.DataTypes.Primitives
             {
                 foreach (KeyValuePair<BaseSuperDelegate, DelegateInfo> kp in m_eventFire)
                 {
-                    BaseSuperDelegate read = kp.Key;
-                    
-                    if (read == eh)
+                    if (kp.Key == eh)
                     {
                         // unsubscribe
                         kp.Value.RefCount = kp.Value.RefCount - 1;
 
                         if (kp.Value.RefCount <= 0)
                         {
-                            rem.Add(read);
+                            rem.Add(kp.Key);
                         }
                     }
                 }
@@ -136,9 +134,7 @@ namespace Ixmebex.Generic.DataTypes.Primitives
             {
                 foreach (KeyValuePair<BaseSuperDelegate, DelegateInfo> kp in m_eventFire)
                 {
-                    BaseSuperDelegate read = kp.Key;
-                    
-                    if (read == eh)
+                    if (kp.Key == eh)
                     {
                         kp.Value.RefCount = kp.Value.RefCount + 1;
                         added = true;
@@ -180,9 +176,8 @@ namespace Ixmebex.Generic.DataTypes.Primitives
             {
                 foreach (KeyValuePair<BaseSuperDelegate, DelegateInfo> kp in m_eventFire)
                 {
-                    BaseSuperDelegate read = kp.Key;
                     if (kp.Value.RefCount > 0)
-                        lstFireDelegatesList.Add(read);
+                        lstFireDelegatesList.Add(kp.Key);
                 }
             }
             return lstFireDelegatesList;
